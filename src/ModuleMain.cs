@@ -41,9 +41,10 @@ namespace Follow
 
 		protected override void OnSubModuleLoad()
 		{
-			// Read config before logging, because Log and Error check its log level.
-			var config = Config.config;
+			// Clean the old log up first, so that an error in reading the config stays in the new one;
+			// read config before logging, because Log and Error check its log level.
 			CleanUpLogFile();
+			var config = Config.config;
 			Log("Initializing...");
 			ReadConfig(config);
 			Log("Injecting code...");
@@ -123,8 +124,7 @@ namespace Follow
 		public static void ReadHotkeys(Config config)
 		{
 			keys = new Dictionary<string, IList<IList<InputKey>>>();
-			// A config whose JSON has no "keys" section leaves this null, and the foreach throws.
-			foreach (var hotkeyCombinations in config.keys)
+			foreach (var hotkeyCombinations in config.keys ?? new Dictionary<string, IList<IList<string>>>())
 			{
 				var keyCombinations = new List<IList<InputKey>>();
 				foreach (var hotkeyCombination in hotkeyCombinations.Value)
@@ -174,12 +174,13 @@ namespace Follow
 			{
 				return;
 			}
-			// FileLog is shared through its static path, so it is redirected to this module's file
+			// FileLog is shared through its static writer, so it is redirected to this module's file
 			// and then restored.
-			string origPath = FileLog.logPath;
-			FileLog.logPath = MODULE_HOME + "output.log.txt";
+			var origWriter = FileLog.LogWriter;
+			FileLog.LogWriter = new System.IO.StreamWriter(MODULE_HOME + "output.log.txt", true);
 			FileLog.Log("[" + DateTime.Now + "]: " + log);
-			FileLog.logPath = origPath;
+			FileLog.LogWriter.Dispose();
+			FileLog.LogWriter = origWriter;
 		}
 
 		public static void Error(string log)
@@ -189,10 +190,11 @@ namespace Follow
 			{
 				return;
 			}
-			string origPath = FileLog.logPath;
-			FileLog.logPath = MODULE_HOME + "output.log.txt";
+			var origWriter = FileLog.LogWriter;
+			FileLog.LogWriter = new System.IO.StreamWriter(MODULE_HOME + "output.log.txt", true);
 			FileLog.Log("[" + DateTime.Now + "] ERROR: " + log);
-			FileLog.logPath = origPath;
+			FileLog.LogWriter.Dispose();
+			FileLog.LogWriter = origWriter;
 		}
 	}
 }
