@@ -174,13 +174,7 @@ namespace Follow
 			{
 				return;
 			}
-			// FileLog is shared through its static writer, so it is redirected to this module's file
-			// and then restored.
-			var origWriter = FileLog.LogWriter;
-			FileLog.LogWriter = new System.IO.StreamWriter(MODULE_HOME + "output.log.txt", true);
-			FileLog.Log("[" + DateTime.Now + "]: " + log);
-			FileLog.LogWriter.Dispose();
-			FileLog.LogWriter = origWriter;
+			WriteLog("[" + DateTime.Now + "]: " + log);
 		}
 
 		public static void Error(string log)
@@ -190,9 +184,16 @@ namespace Follow
 			{
 				return;
 			}
+			WriteLog("[" + DateTime.Now + "] ERROR: " + log);
+		}
+
+		private static void WriteLog(string line)
+		{
+			// FileLog is shared through its static writer, so it is redirected to this module's file
+			// and then restored.
 			var origWriter = FileLog.LogWriter;
 			FileLog.LogWriter = new System.IO.StreamWriter(MODULE_HOME + "output.log.txt", true);
-			FileLog.Log("[" + DateTime.Now + "] ERROR: " + log);
+			FileLog.Log(line);
 			FileLog.LogWriter.Dispose();
 			FileLog.LogWriter = origWriter;
 		}
