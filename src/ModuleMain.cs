@@ -101,18 +101,18 @@ namespace Follow
 			// defaults.
 			ReadHotkeys(config);
 
-			if (keys.TryGetValue("reloadConfig", out IList<IList<InputKey>> temp) && temp.Count > 0)
+			if (keys.TryGetValue("reloadConfig", out IList<IList<InputKey>> configuredReloadKeys) && configuredReloadKeys.Count > 0)
 			{
-				reloadKeys = temp;
+				reloadKeys = configuredReloadKeys;
 			}
 			else
 			{
 				reloadKeys = defaultReloadKeys;
 			}
 
-			if (keys.TryGetValue("follow", out IList<IList<InputKey>> temp2) && temp2.Count > 0)
+			if (keys.TryGetValue("follow", out IList<IList<InputKey>> configuredFollowKeys) && configuredFollowKeys.Count > 0)
 			{
-				followKeys = temp2;
+				followKeys = configuredFollowKeys;
 			}
 			else
 			{
