@@ -78,9 +78,9 @@ namespace Follow
 		/// </summary>
 		public static bool CheckHotkeys(IList<IList<InputKey>> hotkeys)
 		{
-			return hotkeys.Any(keys =>
+			return hotkeys.Any(combination =>
 			{
-				return keys.All(key =>
+				return combination.All(key =>
 				{
 					return Input.IsKeyDown(key);
 				});
