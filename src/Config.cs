@@ -47,8 +47,7 @@ namespace Follow
 				using (StreamReader file = File.OpenText(path))
 				{
 					JsonSerializer serializer = new JsonSerializer();
-					Config config = (Config)serializer.Deserialize(file, typeof(Config));
-					return config;
+					return (Config)serializer.Deserialize(file, typeof(Config));
 				}
 			}
 			catch (System.Exception)

@@ -42,8 +42,7 @@ namespace Follow
 		/// </summary>
 		private static void SetPartyMove(MobileParty player, MobileParty target)
 		{
-			var followed = ModuleMain.CheckHotkeys(ModuleMain.followKeys);
-			if (followed)
+			if (ModuleMain.CheckHotkeys(ModuleMain.followKeys))
 			{
 				player.SetMoveEscortParty(target);
 				return;
